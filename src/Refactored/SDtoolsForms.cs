@@ -188,6 +188,7 @@ namespace VellaVo.SMPipe2Pline
             }
             else if (err)
             {
+                empty = true;
                 error.Text = SDTools.ErrString;
                 tBox.SelectAll();
             }
