@@ -49,6 +49,7 @@ namespace Autodesk.Civil.DatabaseServices
         internal readonly Structure StartStructure, EndStructure;
         private readonly double sweep;      // the arc's angle, counter-clockwise positive; 0 for a straight pipe
         private readonly Point3d centre;
+        private readonly double planLength;
 
         internal Pipe(Structure start, Structure end, double startZ, double endZ, double radius)
         {
@@ -57,12 +58,13 @@ namespace Autodesk.Civil.DatabaseServices
             StartPoint = new Point3d(start.Position.X, start.Position.Y, startZ);
             EndPoint = new Point3d(end.Position.X, end.Position.Y, endZ);
             Radius = Math.Abs(radius);
+            double dx = EndPoint.X - StartPoint.X, dy = EndPoint.Y - StartPoint.Y;
+            double chord = planLength = Math.Sqrt(dx * dx + dy * dy);
             if (radius == 0) return;
 
             // the minor arc of that radius, its centre left of the chord when it turns left
-            double dx = EndPoint.X - StartPoint.X, dy = EndPoint.Y - StartPoint.Y;
-            double chord = Math.Sqrt(dx * dx + dy * dy);
             sweep = Math.Sign(radius) * 2 * Math.Asin(chord / 2 / Radius);
+            planLength = Radius * Math.Abs(sweep);
             double offset = Math.Sign(radius) * Math.Sqrt(Radius * Radius - chord * chord / 4) / chord;
             centre = new Point3d((StartPoint.X + EndPoint.X) / 2 - dy * offset, (StartPoint.Y + EndPoint.Y) / 2 + dx * offset, 0);
         }
@@ -75,15 +77,7 @@ namespace Autodesk.Civil.DatabaseServices
         public double StartParam => 0;
         public double EndParam => 1;
 
-        public double Length3DCenterToCenter
-        {
-            get
-            {
-                double plan = sweep == 0 ? Math.Sqrt(Math.Pow(EndPoint.X - StartPoint.X, 2) + Math.Pow(EndPoint.Y - StartPoint.Y, 2))
-                                         : Radius * Math.Abs(sweep);
-                return Math.Sqrt(plan * plan + Math.Pow(EndPoint.Z - StartPoint.Z, 2));
-            }
-        }
+        public double Length3DCenterToCenter => Math.Sqrt(planLength * planLength + Math.Pow(EndPoint.Z - StartPoint.Z, 2));
 
         public Point3d GetPointAtParam(double param)
         {
