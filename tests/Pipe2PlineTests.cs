@@ -61,6 +61,10 @@ namespace VellaVo.SMPipe2Pline
             for (int i = 1; i <= 9; i++)
                 AssertPoint(30 + 30 * Math.Sin(i / 6.0), 30 - 30 * Math.Cos(i / 6.0), 98.2 + top2 - 0.4 * 5 * i / arc, v[2 + i]);
             AssertPoint(60, 30, 97.8 + top2, v[12]);
+
+            // from S3 back to S1, the first pipe P2 runs against the path: the same vertices, the other way
+            Run(Pipe2Pline.PipeNetworkToPolyline3D, "S3\nS1\nT\n");
+            Assert.Equal(v.Cast<Point3d>().Reverse(), Polylines(db)[1].Cast<Point3d>());
         }
 
         [Fact]
@@ -200,6 +204,9 @@ namespace VellaVo.SMPipe2Pline
                 Assert.Equal(entered[1], box.Text);
                 Assert.Equal(entered[2], error.Text);
             }
+            box.Text = "7";
+            SDTools.textboxIsNumber(box, new KeyPressEventArgs('\r'), null, null, 0.01, 1000, 2);   // a box with no error label
+            Assert.Equal("7.00", box.Text);
             KeyPressEventArgs letter = new KeyPressEventArgs('a');
             SDTools.textboxIsNumber(box, letter, null, error, 0.01, 1000, 2);
             Assert.True(letter.Handled);

@@ -231,6 +231,7 @@ namespace VellaVo.SMPipe2Pline
         private Point3dCollection getPipesEnds(ObjectIdCollection i_path)
         {
             Point3dCollection vertices = new Point3dCollection();
+            int pipeCount = 0;
             foreach (ObjectId pipeId in i_path)
             {
                 Debug.Print(string.Format("  {0}:{1}", pipeId.ObjectClass.Name, pipeId));
@@ -240,15 +241,18 @@ namespace VellaVo.SMPipe2Pline
 
                     double pipeRadius = pipe.Radius;
 
-                    if (2 == vertices.Count)
+                    if (1 == pipeCount++)   // the first pipe's vertices run towards the second pipe
                     {
                         double len0 = (pipe.StartPoint - vertices[0]).Length;
-                        double len1 = (pipe.StartPoint - vertices[1]).Length;
+                        double len1 = (pipe.StartPoint - vertices[vertices.Count - 1]).Length;
                         if (len1 > len0)
                         {
-                            Point3d apktemp = vertices[0];
-                            vertices[0] = vertices[1];
-                            vertices[1] = apktemp;
+                            for (int i = 0, j = vertices.Count - 1; i < j; i++, j--)
+                            {
+                                Point3d apktemp = vertices[i];
+                                vertices[i] = vertices[j];
+                                vertices[j] = apktemp;
+                            }
                         }
                     }
 

@@ -142,7 +142,7 @@ namespace VellaVo.SMPipe2Pline
                     bool isEmpty = textBoxFloat(temp, error, begin, end); // also updates error
                     if ((txt != "") && (isEmpty == false))
                     {
-                        double conv = Convert.ToDouble(txt);
+                        double conv = Convert.ToDouble(temp.Text);
                         temp.Text = conv.ToString("F" + precision);
                         if (next != null)
                         {
@@ -178,6 +178,7 @@ namespace VellaVo.SMPipe2Pline
         {
             // Wrapper function for "StrFloat"
             bool empty = false;
+            if (error == null) { error = new Label(); }   // a box may have no error label
             string txt = tBox.Text.Trim();
             bool err = StrFloat(txt, (int)1);
             if (txt == "")
@@ -201,12 +202,14 @@ namespace VellaVo.SMPipe2Pline
                 if ((rbegin == round) && (begin != val))
                 {
                     val = begin;
+                    tBox.Text = val.ToString();
                     empty = false;
                     error.Text = "";
                 }
                 else if ((rend == round) && (end != val))
                 {
                     val = end;
+                    tBox.Text = val.ToString();
                     empty = false;
                     error.Text = "";
                 }
