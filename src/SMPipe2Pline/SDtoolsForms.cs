@@ -124,17 +124,17 @@ namespace VellaVo.SMPipe2Pline
                 if (error != null) { error.Text = ""; }
                 if (e.KeyChar == 0x16)      // ctrl+v
                 {
-                    ((TextBox)sender).Paste();
+                    temp.Paste();
                     e.Handled = true;
                 }
                 else if (e.KeyChar == 0x03)  // ctrl+c
                 {
-                    ((TextBox)sender).Copy();
+                    temp.Copy();
                     e.Handled = true;
                 }
                 else if (e.KeyChar == 0x18)  // ctrl+x
                 {
-                    ((TextBox)sender).Cut();
+                    temp.Cut();
                     e.Handled = true;
                 }
                 else if (e.KeyChar == (char)Keys.Enter)      // is a carriage return (enter key)
@@ -180,7 +180,7 @@ namespace VellaVo.SMPipe2Pline
             bool empty = false;
             if (error == null) { error = new Label(); }   // a box may have no error label
             string txt = tBox.Text.Trim();
-            bool err = StrFloat(txt, (int)1);
+            bool err = StrFloat(txt, 1);
             if (txt == "")
             {
                 empty = true;
@@ -195,10 +195,10 @@ namespace VellaVo.SMPipe2Pline
             }
             else
             {
-                double val = (double)System.Convert.ToDouble(txt);
-                double round = System.Math.Round(System.Convert.ToDouble(val), 2);
-                double rend = System.Math.Round(System.Convert.ToDouble(end), 2);
-                double rbegin = System.Math.Round(System.Convert.ToDouble(begin), 2);
+                double val = Convert.ToDouble(txt);
+                double round = Math.Round(val, 2);
+                double rend = Math.Round(end, 2);
+                double rbegin = Math.Round(begin, 2);
                 if ((rbegin == round) && (begin != val))
                 {
                     val = begin;
