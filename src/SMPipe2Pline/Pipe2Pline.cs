@@ -44,7 +44,6 @@ namespace VellaVo.SMPipe2Pline
         static public void PipeNetworkToPolyline3D()
         {
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
-            Database acDb = acDoc.Database;
             Editor ed = acDoc.Editor;
 
             double length = SMTools.GetDwg("LorreZoPipeLength", 10.0);
@@ -192,7 +191,6 @@ namespace VellaVo.SMPipe2Pline
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
             bool bad = false;
-            ObjectId firstPl = ObjectId.Null;
 
             Transaction tr = _tr = Application.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction();
             {
@@ -296,8 +294,7 @@ namespace VellaVo.SMPipe2Pline
                     Point3d st = new Point3d(stpt.X, stpt.Y, stpt.Z + avert);
                     Point3d end = new Point3d(endpt.X, endpt.Y, endpt.Z + avert);
 
-                    int verticesCount = vertices.Count;
-                    if (verticesCount > 0)
+                    if (vertices.Count > 0)
                     {
                         Point3d verlast = vertices[vertices.Count - 1];
                         if (
@@ -419,7 +416,6 @@ namespace VellaVo.SMPipe2Pline
         static public void PipeNetworkToPolyline()
         {
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
-            Database acDb = acDoc.Database;
             Editor ed = acDoc.Editor;
 
             double length = SMTools.GetDwg("LorreZoPipeLength", 10.0);
