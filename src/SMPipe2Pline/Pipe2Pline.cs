@@ -247,9 +247,9 @@ namespace VellaVo.SMPipe2Pline
                         {
                             for (int i = 0, j = vertices.Count - 1; i < j; i++, j--)
                             {
-                                Point3d apktemp = vertices[i];
+                                Point3d temp = vertices[i];
                                 vertices[i] = vertices[j];
-                                vertices[j] = apktemp;
+                                vertices[j] = temp;
                             }
                         }
                     }
@@ -428,7 +428,7 @@ namespace VellaVo.SMPipe2Pline
             CivilDocument doc = CivilApplication.ActiveDocument;
             ObjectIdCollection ids = doc.GetPipeNetworkIds();
 
-            List<string> Datenvalues = new List<string>();
+            List<string> networkNames = new List<string>();
             string netname = "";
             using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
@@ -437,18 +437,18 @@ namespace VellaVo.SMPipe2Pline
                     Network network = (Network)tr.GetObject(id, OpenMode.ForRead);
 
                     netname = network.Name;
-                    Datenvalues.Add(netname);
+                    networkNames.Add(netname);
                 }
                 tr.Commit();
             }
 
-            if (Datenvalues.Count < 1)
+            if (networkNames.Count < 1)
             {
                 ed.WriteMessage("\nNo Pipe Networks found. ");
                 return;
             }
 
-            dialog = new frmPipeNetworkOptions(length, elevType, Datenvalues);
+            dialog = new frmPipeNetworkOptions(length, elevType, networkNames);
             Application.ShowModalDialog(dialog);
             if (dialog.NetworkName == null) return;
 
@@ -475,17 +475,17 @@ namespace VellaVo.SMPipe2Pline
                     netname = network.Name;
                     if (dialog.NetworkName != netname) continue;
 
-                    ObjectIdCollection pl = network.GetPipeIds();
+                    ObjectIdCollection pipeIds = network.GetPipeIds();
                     try
                     {
                         int successCount = 0;
-                        foreach (ObjectId i in pl)
+                        foreach (ObjectId pipeId in pipeIds)
                         {
-                            Pipe apipe = (Pipe)tr.GetObject(i, OpenMode.ForRead);
+                            Pipe apipe = (Pipe)tr.GetObject(pipeId, OpenMode.ForRead);
                             pipename = apipe.Name;
 
-                            Pipe2Pline p2p = new Pipe2Pline(i, i, vertPos);
-                            ObjectId pId = p2p.buildPolyline(true, i, i);
+                            Pipe2Pline p2p = new Pipe2Pline(pipeId, pipeId, vertPos);
+                            ObjectId pId = p2p.buildPolyline(true, pipeId, pipeId);
 
                             if (pId == ObjectId.Null)
                                 ed.WriteMessage("\nError: Could not create the polyline for pipe: " + pipename);
